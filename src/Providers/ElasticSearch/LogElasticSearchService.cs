@@ -21,7 +21,7 @@ namespace GALREVAN.Framework.Logging.Providers.ElasticSearch;
 /// Builds one search from the optional filters in a LogQueryModel, newest first; only searching is
 /// supported here.
 /// </summary>
-public class LogElasticSearchService : ElasticSearchServiceBase ,ILogService
+public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchService
 {
     private readonly IConfiguration _configuration;
     private readonly string _esIndexPrefix;
