@@ -233,9 +233,9 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
             };
         }
 
-        // The range applies only when DateFrom is strictly earlier than DateTo; equal or reversed
-        // dates add no time filter, yet still choose the index.
-        if (query.DateFrom < query.DateTo)
+        // The range applies when DateFrom is not later than DateTo, so one day can be searched;
+        // reversed dates add no time filter, yet still choose the index.
+        if (query.DateFrom <= query.DateTo)
         {
             // Dates are cut to whole days, so the records of the DateTo day are included; for
             // example 2023-03-01 to 2023-03-05 covers March 1 through March 5.
@@ -297,9 +297,9 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
     }
 
     /// <summary>
-    /// Returns a single index pattern of the form prefix-yyyy*. A span longer than a year picks the
-    /// current year; otherwise it picks DateTo's year. For example DateFrom 2022-12-20 with DateTo
-    /// 2023-01-10 gives only "prefix-2023*", so hits from the earlier year are not searched.
+    /// Returns the index patterns of the form prefix-yyyy*. A span longer than a year picks the
+    /// current year; otherwise it picks DateTo's year and, when it differs, DateFrom's year. For
+    /// example DateFrom 2022-12-20 with DateTo 2023-01-10 gives "prefix-2023*" and "prefix-2022*".
     /// </summary>
     public  string[] BuildQueryIndexKeys( DateTime dateFrom,DateTime dateTo)
     {
@@ -315,6 +315,8 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
         else
         {
             queryIndexKeys.Add($"{_esIndexPrefix}-{dateTo:yyyy}*");
+            if (dateFrom.Year != dateTo.Year)
+                queryIndexKeys.Add($"{_esIndexPrefix}-{dateFrom:yyyy}*");
         }
 
         return queryIndexKeys.ToArray();
