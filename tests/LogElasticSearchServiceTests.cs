@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
@@ -42,6 +43,7 @@ public class LogElasticSearchServiceTests : IClassFixture<LogSearchFixture>
         var page = await service.FilterAsync(query, new RequestUser());
 
         Assert.Equal("4,2", LogSearchFixture.Numbers(page));
+        Assert.Equal(LogSearchFixture.Id(4).ToString(), page.Content.First().Id);
         Assert.Equal((1, 2, 1, 2), (page.CurrentPage, page.NumberOfRecords, page.TotalPages, page.TotalRecords));
 
         page = await service.FilterAsync(new LogQueryModel { DateFrom = query.DateFrom, DateTo = query.DateTo, CurrentPage = 2, PageSize = 2 }, new RequestUser());
@@ -63,7 +65,8 @@ public class LogElasticSearchServiceTests : IClassFixture<LogSearchFixture>
         { "\"DateFrom\":\"2023-03-01\",\"DateTo\":\"2023-03-05\"", "5,4,3" },
         { "\"DateFrom\":\"2023-03-05\",\"DateTo\":\"2023-03-05\"", "5,4" },
         { "\"DateFrom\":\"2022-12-15\",\"DateTo\":\"2023-01-15\"", "2,1" },
-        { "\"DateFrom\":\"2023-03-05\",\"DateTo\":\"2023-03-01\"", "5,4,3,2" }
+        { "\"DateFrom\":\"2023-03-05\",\"DateTo\":\"2023-03-01\"", "5,4,3,2" },
+        { "\"DateFrom\":\"0001-01-01\",\"DateTo\":\"0001-01-01\"", "5,4,3,2,1" }
     };
 
     [Theory]
@@ -83,7 +86,7 @@ public class LogElasticSearchServiceTests : IClassFixture<LogSearchFixture>
     {
         Assert.Equal(["logs-2023*"], _service.BuildQueryIndexKeys(new DateTime(2023, 3, 1), new DateTime(2023, 3, 5)));
         Assert.Equal(["logs-2023*", "logs-2022*"], _service.BuildQueryIndexKeys(new DateTime(2022, 12, 20), new DateTime(2023, 1, 10)));
-        Assert.Equal([$"logs-{DateTime.Now:yyyy}*"], _service.BuildQueryIndexKeys(new DateTime(2020, 1, 1), new DateTime(2023, 1, 10)));
+        Assert.Equal(["logs-*"], _service.BuildQueryIndexKeys(new DateTime(2020, 1, 1), new DateTime(2023, 1, 10)));
     }
 
     [Fact]

@@ -26,7 +26,7 @@ public sealed class LogSearchFixture : IDisposable
         """{"@timestamp":"2022-12-20T08:00:00+00:00","level":"Information","message":"User alice signed in","fields":{"applicationId":"0f8fad5b-d9cb-469f-a165-70867728950e","userId":"u1","objectId":"o1"}}""",
         """{"@timestamp":"2023-01-10T09:00:00+00:00","level":"Error","message":"Payment failed for invoice 42","fields":{"applicationId":"0f8fad5b-d9cb-469f-a165-70867728950e","userId":"u2","objectId":"o2"}}""",
         """{"@timestamp":"2023-03-04T10:00:00+00:00","level":"Warning","message":"Disk space low","fields":{"userId":"u1"}}""",
-        """{"@timestamp":"2023-03-05T11:00:00+00:00","level":"Error","message":"Payment retry failed","fields":{"applicationId":"0f8fad5b-d9cb-469f-a165-70867728950e","userId":"u1","objectId":"o3"}}""",
+        """{"@timestamp":"2023-03-05T11:00:00+00:00","id":"00000000-0000-0000-0000-000000000004","level":"Error","message":"Payment retry failed","fields":{"applicationId":"0f8fad5b-d9cb-469f-a165-70867728950e","userId":"u1","objectId":"o3"}}""",
         """{"@timestamp":"2023-03-05T23:30:00+00:00","level":"Information","message":"User bob signed out","fields":{"userId":"u2","objectId":"o1"}}"""
     ];
 

@@ -12,7 +12,7 @@ namespace GALREVAN.Framework.Logging.Business;
 /// </summary>
 public class LogEventDocument
 {
-    public string Id { get; set; }
+    public virtual string Id { get; set; }
 
     /// <summary>
     /// Timestamp of the event

@@ -13,7 +13,7 @@ namespace GALREVAN.Framework.Logging.Providers.ElasticSearch
     [ElasticsearchType(RelationName = "LogEventDocument", IdProperty = "Id")]
     public class EsLogEventDocument : LogEventDocument
     {
-        public string Id { get; set; }
+        public override string Id { get; set; }
         
         [PropertyName("@timestamp")]
         public override DateTimeOffset Timestamp { get; set; }

@@ -234,8 +234,8 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
         }
 
         // The range applies when DateFrom is not later than DateTo, so one day can be searched;
-        // reversed dates add no time filter, yet still choose the index.
-        if (query.DateFrom <= query.DateTo)
+        // reversed dates, or dates left unset, add no time filter, yet still choose the index.
+        if (query.DateFrom <= query.DateTo && query.DateTo != default)
         {
             // Dates are cut to whole days, so the records of the DateTo day are included; for
             // example 2023-03-01 to 2023-03-05 covers March 1 through March 5.
@@ -297,20 +297,18 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
     }
 
     /// <summary>
-    /// Returns the index patterns of the form prefix-yyyy*. A span longer than a year picks the
-    /// current year; otherwise it picks DateTo's year and, when it differs, DateFrom's year. For
-    /// example DateFrom 2022-12-20 with DateTo 2023-01-10 gives "prefix-2023*" and "prefix-2022*".
+    /// Returns the index patterns of the form prefix-yyyy*. A span longer than a year, or an unset
+    /// DateTo, searches every index "prefix-*"; otherwise it picks DateTo's year and, when it
+    /// differs, DateFrom's year. For example DateFrom 2022-12-20 with DateTo 2023-01-10 gives
+    /// "prefix-2023*" and "prefix-2022*".
     /// </summary>
     public  string[] BuildQueryIndexKeys( DateTime dateFrom,DateTime dateTo)
     {
         var queryIndexKeys = new List<string>();
-        // DateTime.Now is the server's local time, so near New Year the chosen year follows that
-        // clock.
-        var dateNow = DateTime.Now;
 
-        if (dateTo > dateFrom.AddYears(1) )
+        if (dateTo > dateFrom.AddYears(1) || dateTo == default)
         {
-            queryIndexKeys.Add($"{_esIndexPrefix}-{dateNow:yyyy}*");
+            queryIndexKeys.Add($"{_esIndexPrefix}-*");
         }
         else
         {
