@@ -177,12 +177,12 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
         if (query.ObjectIds != null && query.ObjectIds.Any())
         {
             var objectQueryContainer = new List<QueryContainer>();
-            foreach (var attributeId in query.ObjectIds)
+            foreach (var objectId in query.ObjectIds)
             {
                 objectQueryContainer.Add(new MatchQuery()
                 {
                     Field = Infer.Field("fields.objectId"),
-                    Query = attributeId,
+                    Query = objectId,
                     MinimumShouldMatch = 100d
                 });
             }
