@@ -264,7 +264,6 @@ public class LogElasticSearchService : ElasticSearchServiceBase ,ILogSearchServi
             Sort = new List<ISort>()
                 { new FieldSort() { Field = "@timestamp", Order = SortOrder.Descending } }
         };
-        var json = esClient.RequestResponseSerializer.SerializeToString(req);
         // Paging uses the page settings in the query; hits are read as EsLogEventDocument so the
         // attribute mappings apply.
         var result = await esClient.GetPagedAsync<EsLogEventDocument>(req, query);
